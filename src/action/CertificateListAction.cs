@@ -256,6 +256,8 @@ namespace JalvaTor.ST1UZ.action
 
 		public void CreateArchive(string uploadPath, CertificateType type)
 		{
+			ICertificateManager certificateManager = (ICertificateManager) this.getModelManager();
+			certificateManager.CreateArchive(GlobalContextService.GetCurrentArm(), uploadPath, type);
 		}
 
 		public Certificate SimDocumentPrepare(Certificate certificate, int blankNo, string refNo, CertificateType type)

@@ -10,7 +10,6 @@ using JalvaTor.Framework.model;
 using System.Xml.Serialization;
 using JalvaTor.Framework.manager;
 using PojoClasses;
-using JalvaTor.ST1UZ.dao.facade;
 using JalvaTor.ST1UZ.dao.impl;
 using JalvaTor.Framework.dao.factory;
 using FrameworkXmlParser = JalvaTor.Framework.util.xml.XmlParser;

@@ -27,7 +27,7 @@ namespace JalvaTor.ST1UZ.manager
     {
         public static readonly CertificateManager Instance = new CertificateManager();
 
-        private static readonly string[] DateAttributes = { "created", "modified", "issued", "declaration", "actDate" };
+        private static readonly string[] DateAttributes = { "created", "modified", "actDate" };
 
         private static ICriteria Certificates()
         {

@@ -689,9 +689,8 @@ namespace JalvaTor.ST1UZ.models
                     case "ReferenceNo":
                         // Only the part of ReferenceNo from index 8 onward is checked, and it must
                         // be exactly six digits after trimming. A reference number shorter than 8
-                        // characters makes GetRefNoNr throw, because Substring(8) runs past the
-                        // end.
-                        if (string.IsNullOrEmpty(GetRefNoNr().Trim()) || GetRefNoNr().Trim().Length != 6 ||
+                        // characters fails before GetRefNoNr would run past its end.
+                        if (ReferenceNo == null || ReferenceNo.Length < 8 || string.IsNullOrEmpty(GetRefNoNr().Trim()) || GetRefNoNr().Trim().Length != 6 ||
                             Regex.Matches(GetRefNoNr().Trim(), "^\\d{6}$", RegexOptions.Singleline).Count != 1)
                             _lastError = "Поле номер акта должно содержать 6 знаков.";
                         break;
@@ -707,14 +706,10 @@ namespace JalvaTor.ST1UZ.models
                             _lastError = "Получатель обязательное поле, не должно превышать 1500 знаков.";
                         break;
                     case "DeclaratorFio":
-
-                        // The 200-character limit here is larger than the 100-character column
-                        // length mapped for DECLARATORFIO. A value of 101 to 200 characters passes
-                        // validation but exceeds the column.
                         if (DeclaratorFio == null || string.IsNullOrEmpty(DeclaratorFio.Trim()) ||
-                            DeclaratorFio.Length > 200)
+                            DeclaratorFio.Length > 100)
                             _lastError =
-                                "Ф.И.О. заявителя обязательное поле, не должно превышать 200 знаков.";
+                                "Ф.И.О. заявителя обязательное поле, не должно превышать 100 знаков.";
                         break;
                     case "Expert":
                         if (Expert == null || string.IsNullOrEmpty(Expert.Trim()) ||

@@ -25,6 +25,7 @@ namespace JalvaTor.ST1UZ.Tests
 
             Certificate bad = new Certificate { ReferenceNo = "RUUZ600700012A", Sender = " ", DeclaratorFio = new string('и', 201), MadeIn = "" };
             Assert.Equal("Поле номер акта должно содержать 6 знаков.", bad["ReferenceNo"]);
+            Assert.Equal("Поле номер акта должно содержать 6 знаков.", new Certificate { ReferenceNo = "RUUZ60" }["ReferenceNo"]);
             Assert.StartsWith("Отправитель обязательное поле", bad["Sender"]);
             Assert.StartsWith("Ф.И.О. заявителя обязательное поле", bad["DeclaratorFio"]);
             Assert.StartsWith("Ф.И.О. эксперта обязательное поле", bad["Expert"]);

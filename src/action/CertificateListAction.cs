@@ -50,8 +50,7 @@ namespace JalvaTor.ST1UZ.action
 			if (currentUser == null) {
 				throw new AppException("error_current_userundefined");
 			}
-			Certificate certificate;
-			certificate = new Certificate();
+			Certificate certificate = new Certificate();
 			ICertificateManager certificateManager = (ICertificateManager) this.getModelManager();
 			certificate.Arm = currentArm;
 			certificate.ReferenceNo = certificateManager.GenerateReferenceNr(currentArm, countryIssued, currentArm.ArmSettings.GetInt("ReferenceNrStart"), currentArm.ArmSettings.GetInt("ReferenceNrEnd"));
@@ -291,11 +290,10 @@ namespace JalvaTor.ST1UZ.action
 			}
 
 			ICertificateManager certificateManager = (ICertificateManager) this.getModelManager();
-			int nextRefrenceNr;
-			nextRefrenceNr = certificateManager.GenerateNextReferenceNr(arm, refNrStart, refNrEnd);
+			int nextReferenceNr = certificateManager.GenerateNextReferenceNr(arm, refNrStart, refNrEnd);
 			// The range counts as having a free number only if the next generated number falls
 			// within it, both ends included.
-			return nextRefrenceNr >= refNrStart && nextRefrenceNr <= refNrEnd;
+			return nextReferenceNr >= refNrStart && nextReferenceNr <= refNrEnd;
 		}
 
 		public void GetRelatedCertificates(Certificate certificate)
@@ -316,7 +314,7 @@ namespace JalvaTor.ST1UZ.action
 			ICertificateManager certificateManager = (ICertificateManager)this.getModelManager();
 			// The duplicate gets the current ARM and new reference and blank numbers; other fields
 			// come from the manager.
-			Certificate newModel = ((ICertificateManager) this.getModelManager()).GetDuplicateCertificate(id);
+			Certificate newModel = certificateManager.GetDuplicateCertificate(id);
 			newModel.Arm = currentArm;
 			newModel.ReferenceNo = certificateManager.GenerateReferenceNr(currentArm, countryIssued, currentArm.ArmSettings.GetInt("ReferenceNrStart"), currentArm.ArmSettings.GetInt("ReferenceNrEnd"));
 			newModel.BlankNo = currentArm.ArmSettings.GetBool("ReferBlankNr") ? certificateManager.GenerateBlankNr(currentArm) : 0;

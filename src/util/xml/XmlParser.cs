@@ -47,8 +47,7 @@ namespace JalvaTor.ST1UZ.util.xml {
         /// </summary>
         public static IList<Fcod> ParseFcod(string content, string schema) {
             XmlDocument doc = FrameworkXmlParser.Instance.PreParse(content, schema);
-            IList<Fcod> list = GetFcod(doc);
-            return list;
+            return GetFcod(doc);
         }
 
 
@@ -86,8 +85,7 @@ namespace JalvaTor.ST1UZ.util.xml {
 
         public static IList<Ecod> ParseEcod(string content, string schema) {
             XmlDocument doc = FrameworkXmlParser.Instance.PreParse(content, schema);
-            IList<Ecod> list = GetEcod(doc);
-            return list;
+            return GetEcod(doc);
         }
 
         private static IList<Ecod> GetEcod(XmlDocument doc) {
@@ -119,8 +117,7 @@ namespace JalvaTor.ST1UZ.util.xml {
 
         public static IList<Acod> ParseAcod(string content, string schema) {
             XmlDocument doc = FrameworkXmlParser.Instance.PreParse(content, schema);
-            IList<Acod> list = GetAcod(doc);
-            return list;
+            return GetAcod(doc);
         }
 
         private static IList<Acod> GetAcod(XmlDocument doc) {
@@ -299,9 +296,9 @@ namespace JalvaTor.ST1UZ.util.xml {
                 if (list != null && list.Count > 0) {
                     foreach (XmlElement xelement in list) {
                         if (xelement != null) {
-                            XmlSerializer displaySerializer = new XmlSerializer(typeof(ErrorMap));
-                            XmlReader displayReader = XmlReader.Create(new StringReader(xelement.OuterXml));
-                            ErrorMap errorMap = (ErrorMap) displaySerializer.Deserialize(displayReader);
+                            XmlSerializer errorSerializer = new XmlSerializer(typeof(ErrorMap));
+                            XmlReader errorReader = XmlReader.Create(new StringReader(xelement.OuterXml));
+                            ErrorMap errorMap = (ErrorMap) errorSerializer.Deserialize(errorReader);
                             if (errorMap != null) {
                                 // The element text is taken after deserialization so errorMsg
                                 // always holds the raw text of the error element.

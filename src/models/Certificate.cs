@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using NHibernate.Mapping.Attributes;
@@ -321,8 +320,7 @@ namespace JalvaTor.ST1UZ.models
             {
                 // Throws if items is null. The constructor prevents this, but a mapped load
                 // setting null would not.
-                var array = items.ToArray();
-                return array;
+                return items.ToArray();
             }
             set
             {
@@ -536,7 +534,7 @@ namespace JalvaTor.ST1UZ.models
         {
             // The colour comes from the status mapped to the enum. An int status with no matching
             // enum value depends on how GetStatusByValue handles it.
-            get { return ((Enum) CertificateStatus).GetColor(); }
+            get { return CertificateStatus.GetColor(); }
         }
 
         /*
@@ -599,12 +597,10 @@ namespace JalvaTor.ST1UZ.models
             var clone = (Certificate) base.Clone();
             // Id 0 lets the increment generator assign a new key on save.
             clone.Id = 0;
-            var type = clone.GetType();
             // Modified is reset through its property so the setter runs. Assigning null leaves
             // createdModified as copied from the source, since the setter only updates it for a
             // real value.
-            PropertyInfo prop = type.GetProperty("Modified");
-            prop.SetValue(clone, null, null);
+            clone.Modified = null;
             clone.ModificationComment = null;
             clone.modifierExpert = null;
             // A fresh list is required. Sharing the source's list would make both certificates own
